@@ -1,0 +1,47 @@
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+
+/// <summary>
+/// A 4-byte native handle; copy and destroy go through acf and ace.
+/// </summary>
+[NativeCppClass]
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct NativeHandle
+{
+	[SpecialName]
+	public static unsafe void CopyFrom(NativeHandle* destination, NativeHandle* source)
+	{
+		global::Module1.acf(destination, source);
+	}
+
+	[SpecialName]
+	public static unsafe void Destroy(NativeHandle* target)
+	{
+		Module1.ace(target);
+	}
+}
+
+
+namespace DynamicVisualAcuity.Core.DataModels.Native
+{
+    /// <summary>
+    /// Same layout as NativeHandle, so it is cast to that type and uses the same copy and destroy
+    /// calls.
+    /// </summary>
+    [NativeCppClass]
+    [StructLayout(LayoutKind.Sequential, Size = 4)]
+    internal struct NativeRefHandle
+    {
+        [SpecialName]
+        public static unsafe void CopyFrom(NativeRefHandle* destination, NativeRefHandle* source)
+        {
+            Module1.acf((NativeHandle*)destination, (NativeHandle*)source);
+        }
+
+        [SpecialName]
+        public static unsafe void Destroy(NativeRefHandle* target)
+        {
+            Module1.ace((NativeHandle*)target);
+        }
+    }
+}
