@@ -2,7 +2,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 
 /// <summary>
-/// A 4-byte native handle; copy and destroy go through acf and ace.
+/// A 4-byte native handle; copy and destroy go through CopyNativeHandle and ace.
 /// </summary>
 [NativeCppClass]
 [StructLayout(LayoutKind.Sequential, Size = 4)]
@@ -11,7 +11,7 @@ internal struct NativeHandle
 	[SpecialName]
 	public static unsafe void CopyFrom(NativeHandle* destination, NativeHandle* source)
 	{
-		global::Module1.acf(destination, source);
+		global::Module1.CopyNativeHandle(destination, source);
 	}
 
 	[SpecialName]
@@ -35,7 +35,7 @@ namespace DynamicVisualAcuity.Core.DataModels.Native
         [SpecialName]
         public static unsafe void CopyFrom(NativeRefHandle* destination, NativeRefHandle* source)
         {
-            Module1.acf((NativeHandle*)destination, (NativeHandle*)source);
+            Module1.CopyNativeHandle((NativeHandle*)destination, (NativeHandle*)source);
         }
 
         [SpecialName]

@@ -1,0 +1,9 @@
+namespace Gazette.Windows.Interactivity
+{
+    public sealed class InteractionServiceCollection : AttachableObjectCollection<InteractionService>
+    {
+        internal InteractionServiceCollection()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Gazette.Windows.Interactivity
+{
+    public enum WindowManagementAction
+    {
+        Close
+    }
+}

@@ -1,0 +1,7 @@
+namespace Gazette.Windows.Interactivity
+{
+    public class WindowManagementServiceRequest : IInteractionServiceRequest
+    {
+        public WindowManagementAction Action { get; set; }
+    }
+}

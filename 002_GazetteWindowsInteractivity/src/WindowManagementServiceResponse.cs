@@ -1,0 +1,6 @@
+namespace Gazette.Windows.Interactivity
+{
+    public class WindowManagementServiceResponse : IInteractionServiceResponse
+    {
+    }
+}
