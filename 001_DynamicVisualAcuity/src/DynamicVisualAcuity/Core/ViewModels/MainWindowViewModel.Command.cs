@@ -53,7 +53,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 		{
 			switch (State)
 			{
-				case MainWindowState.MainMenu:
+				case MainWindowState.Viewer:
 				{
 					// Return starts a test only while no text box is being edited, so Enter can
 					// still confirm text input.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.IO;
 using System.Windows;
 using System.Windows.Input;
 using DynamicVisualAcuity.Core.DataModels;
@@ -276,6 +277,42 @@ namespace DynamicVisualAcuity.Core.ViewModels
 		}
 
 		/// <summary>
+		/// インスタンスを初期化します。
+		/// </summary>
+		public MainWindowViewModel()
+		{
+			_dummyObject = new DependencyObject();
+#if DEBUG
+			_isInDebugMode = true;
+#endif
+			_allFiles = new ObservableCollection<FileViewModel>();
+			_referenceFiles = new ObservableCollection<FileViewModel>();
+			_people = new ObservableCollection<PersonViewModel>();
+			_personalFiles = new ObservableCollection<FileViewModel>();
+			_selectPersonalIdCommand = new RelayCommand(SelectPersonalIdCommandOnExecute);
+			_testerCommand = new RelayCommand(TesterCommandOnExecute, TesterCommandOnCanExecute);
+			_exitCommand = new RelayCommand(ExitCommandOnExecute);
+			_keyDownCommand = new RelayCommand<KeyEventArgs>(KeyDownCommandOnExecute);
+			_initializeCommand = new RelayCommand<RoutedEventArgs>(InitializeCommandOnExecute);
+			_finalizeCommand = new RelayCommand<CancelEventArgs>(FinalizeCommandOnExecute);
+			_personalIdEditor = new PersonalIdEditorViewModel(this);
+
+			// The native model is made only outside the designer; Dispose checks the same.
+			if (!DesignerProperties.GetIsInDesignMode(_dummyObject))
+			{
+				unsafe
+				{
+					var nativeMainDataModel = (MainDataModel*)Module1.@new(112u);
+					_mainDataModel = Module1.InitializeMainDataModel(nativeMainDataModel, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data"));
+					Module1.SetHandler((std.NotifyBase*)MainDataModel, new MainDataModelCollectionChangedEventHandler(MainDataModelFilesOnCollectionChanged));
+					AllFiles.CollectionChanged += AllFilesOnCollectionChanged;
+					_tester = new TesterViewModel(Module1.GetHolderTester(Module1.GetModelTesters(MainDataModel)), this);
+					Module1.LoadMainDataModel(MainDataModel);
+				}
+			}
+		}
+
+		/// <summary>
 		/// アンマネージ リソースの解放またはリセットに関連付けられているアプリケーション定義のタスクを実行します。
 		/// </summary>
 		public void Dispose()
@@ -301,7 +338,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 						AllFiles.CollectionChanged -= AllFilesOnCollectionChanged;
 						// Drops the native collection hook first, so tearing down the collections
 						// below raises no callbacks into a half-disposed object.
-						Module1.axu((std.NativeDataModel*)MainDataModel);
+						Module1.ResetNativeDataModel((std.NativeDataModel*)MainDataModel);
 					}
 
 					using (_finalizeCommand as IDisposable) { }

@@ -235,7 +235,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 						// reference needs releasing.
 						var controlBlock = (uint)*((int*)nativeFile + 1);
 						if (controlBlock != 0u)
-							Module1.abo(controlBlock);
+							Module1.ReleaseSharedCount(controlBlock);
 						// The size must equal the 8 bytes given to @new in the constructor.
 						Module1.delete((void*)nativeFile, 8u);
 
@@ -247,7 +247,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 						var nativeResult = _result;
 						var controlBlock = (uint)*((int*)nativeResult + 1);
 						if (controlBlock != 0u)
-							Module1.abo(controlBlock);
+							Module1.ReleaseSharedCount(controlBlock);
 						Module1.delete((void*)nativeResult, 8u);
 
 						_result = null;
