@@ -63,11 +63,9 @@ internal unsafe partial class Module1
 
     internal static unsafe void RaiseFilePropertyChanged(MainDataModel.File* file, string propertyName)
     {
-        StringRef name;
-        wmemset((char*)&name, '\0', 12u);
-        AssignString(&name, propertyName);
-        RaiseFilePropertyChanged(file, &name);
-        ReleaseString(&name);
+        StringRef* name = CreateString(propertyName);
+        RaiseFilePropertyChanged(file, name);
+        DestroyString(name);
     }
 
     internal static unsafe void LoadMainDataModel(MainDataModel* model)
@@ -128,9 +126,7 @@ internal unsafe partial class Module1
     internal static unsafe int AddModelFile(MainDataModel* model, MainDataModel.File* file)
     {
         // The new pair moves into the vector, which then owns the file's first count.
-        int* pair = (int*)@new(8u);
-        pair[0] = (int)file;
-        pair[1] = (int)CreateControlBlock(file, FileKind);
+        int* pair = CreateSharedPair(file, FileKind);
         EntryVector* entries = GetModelEntries(model);
         AddEntry(entries, (EntryNode*)pair);
         delete(pair, 8u);
@@ -174,9 +170,7 @@ internal unsafe partial class Module1
 
     internal static unsafe void AddFileResult(MainDataModel.File* file, MainDataModel.Result* result)
     {
-        int* pair = (int*)@new(8u);
-        pair[0] = (int)result;
-        pair[1] = (int)CreateControlBlock(result, ResultKind);
+        int* pair = CreateSharedPair(result, ResultKind);
         NodeVector* samples = GetFileSamples(file);
         AddNode(samples, (NativeResult*)pair);
         delete(pair, 8u);

@@ -122,6 +122,15 @@ internal unsafe partial class Module1
         delete(block, 12u);
     }
 
+    internal static unsafe int* CreateSharedPair(void* target, int kind)
+    {
+        // A pair with the first count of a new control block, to be moved into a vector.
+        int* pair = (int*)@new(8u);
+        pair[0] = (int)target;
+        pair[1] = (int)CreateControlBlock(target, kind);
+        return pair;
+    }
+
     internal static unsafe void ReleasePair(int* pair)
     {
         if (pair[1] != 0)
@@ -251,6 +260,20 @@ internal unsafe partial class Module1
         }
         chars[value.Length] = '\0';
         *(int*)(data + 16) = value.Length;
+    }
+
+    internal static unsafe StringRef* CreateString(string value)
+    {
+        StringRef* target = (StringRef*)@new(24u);
+        wmemset((char*)target, '\0', 12u);
+        AssignString(target, value);
+        return target;
+    }
+
+    internal static unsafe void DestroyString(StringRef* target)
+    {
+        ReleaseString(target);
+        delete(target, 24u);
     }
 
     internal static unsafe char* GetStringChars(StringRef* source)

@@ -110,11 +110,9 @@ internal unsafe partial class Module1
 
     internal static unsafe void RaiseTesterPropertyChanged(MainDataModel.Tester* tester, string propertyName)
     {
-        StringRef name;
-        wmemset((char*)&name, '\0', 12u);
-        AssignString(&name, propertyName);
-        RaiseTesterPropertyChanged(tester, &name);
-        ReleaseString(&name);
+        StringRef* name = CreateString(propertyName);
+        RaiseTesterPropertyChanged(tester, name);
+        DestroyString(name);
     }
 
     private static unsafe void SetTesterState(MainDataModel.Tester* tester, TesterState state, double time)

@@ -6,31 +6,11 @@ namespace Gazette.Windows.Input
     /// <summary>
     /// A command that runs a delegate; it can always execute unless a can-execute delegate says no.
     /// </summary>
-    public class RelayCommand : ICommand
+    public class RelayCommand : RelayCommand<object>
     {
-        private readonly Action _execute;
-        private readonly Func<bool> _canExecute;
-
         public RelayCommand(Action execute, Func<bool> canExecute = null)
+            : base(_ => execute(), canExecute != null ? _ => canExecute() : (Func<object, bool>)null)
         {
-            _execute = execute;
-            _canExecute = canExecute;
-        }
-
-        public event EventHandler CanExecuteChanged
-        {
-            add { CommandManager.RequerySuggested += value; }
-            remove { CommandManager.RequerySuggested -= value; }
-        }
-
-        public bool CanExecute(object parameter)
-        {
-            return _canExecute == null || _canExecute();
-        }
-
-        public void Execute(object parameter)
-        {
-            _execute();
         }
     }
 

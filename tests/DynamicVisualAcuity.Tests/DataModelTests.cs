@@ -150,6 +150,24 @@ public unsafe class DataModelTests : IDisposable
     }
 
     [Fact]
+    public void RandomDelayIsDrawnBetweenMinimumAndMaximum()
+    {
+        var model = CreateModel();
+        var tester = SetUpTester(model, MainDataModel.TriggerValueMode.AngularVelocity);
+        Module1.SetTesterRandomDelayTime(tester, true);
+        Module1.SetTesterRandomDelayTimeMinimum(tester, 250);
+        Module1.SetTesterRandomDelayTimeMaximum(tester, 250);
+        Module1.StartTest(tester, 1);
+        Sample(tester, 200d, 0d);
+        Assert.Equal(TesterState.Delay, Module1.GetTesterState(tester));
+
+        Sample(tester, 250d, 0d);
+
+        Assert.Equal(250, Module1.GetTesterTrialDelay(tester));
+        Assert.Equal(TesterState.Idle, Module1.GetTesterState(tester));
+    }
+
+    [Fact]
     public void CancelRemovesTheUnsavedFile()
     {
         var model = CreateModel();
