@@ -179,15 +179,13 @@ internal unsafe partial class Module1
 
     private static unsafe MainDataModel.Result* ParseResult(string[] values)
     {
-        int[] numbers = new int[16];
-        double[] reals = new double[16];
+        double[] v = new double[16];
         for (int i = 0; i < 16; i++)
         {
-            reals[i] = double.Parse(values[i], CultureInfo.InvariantCulture);
-            numbers[i] = (int)reals[i];
+            v[i] = double.Parse(values[i], CultureInfo.InvariantCulture);
         }
         MainDataModel.Result* result = (MainDataModel.Result*)@new(80u);
-        return InitializeResult(result, (MainDataModel.LandoltRingDirection)numbers[0], (MainDataModel.LandoltRingDirection)numbers[1], (MainDataModel.GyroDirection)numbers[2], (MainDataModel.TriggerValueMode)numbers[3], reals[4], numbers[5], numbers[6], reals[7], reals[8], reals[9], numbers[10], numbers[11], numbers[12], numbers[13], numbers[14], numbers[15]);
+        return InitializeResult(result, (MainDataModel.LandoltRingDirection)(int)v[0], (MainDataModel.LandoltRingDirection)(int)v[1], (MainDataModel.GyroDirection)(int)v[2], (MainDataModel.TriggerValueMode)(int)v[3], v[4], (int)v[5], (int)v[6], v[7], v[8], v[9], (int)v[10], (int)v[11], (int)v[12], (int)v[13], (int)v[14], (int)v[15]);
     }
 
     internal static unsafe string FormatFileText(MainDataModel.File* file)

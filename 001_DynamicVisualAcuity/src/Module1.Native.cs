@@ -133,10 +133,7 @@ internal unsafe partial class Module1
 
     internal static unsafe void ReleasePair(int* pair)
     {
-        if (pair[1] != 0)
-        {
-            ReleaseSharedCount((uint)pair[1]);
-        }
+        ReleaseNodeResult((NativeResult*)pair);
         pair[0] = 0;
         pair[1] = 0;
     }
@@ -203,10 +200,8 @@ internal unsafe partial class Module1
 
     private static unsafe void TidyPairVector(int* vector)
     {
-        for (int* pair = (int*)vector[0]; pair != (int*)vector[1]; pair += 2)
-        {
-            ReleasePair(pair);
-        }
+        // Every vector of pairs has the node vector's layout.
+        ClearNodeVector((NodeVector*)vector);
         TidyVector(vector);
     }
 

@@ -172,9 +172,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 
 				_results.Clear();
 
-				var controlBlock = (uint)*((int*)_file + 1);
-				if (controlBlock != 0u)
-					Module1.ReleaseSharedCount(controlBlock);
+				Module1.ReleasePair((int*)_file);
 				Module1.delete((void*)_file, 8u);
 
 				_file = null;
