@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows;
@@ -21,6 +22,11 @@ namespace Gazette.Windows.Interactivity
                 typeof(AttachableObjectCollection<T>),
                 new FrameworkPropertyMetadata(null, OnAssociatedObjectPropertyChanged));
         public static readonly DependencyProperty AssociatedObjectProperty = AssociatedObjectPropertyKey.DependencyProperty;
+
+        /// <summary>
+        /// The items as of the last change, because Reset carries no OldItems to detach.
+        /// </summary>
+        private List<T> attachedItems = new List<T>();
 
         public DependencyObject AssociatedObject
         {
@@ -76,6 +82,7 @@ namespace Gazette.Windows.Interactivity
             {
                 behavior.Attach(AssociatedObject);
             }
+            attachedItems = new List<T>(this);
             (this as INotifyCollectionChanged)?.Let(_ =>
             {
                 _.CollectionChanged += OnCollectionChanged;
@@ -133,16 +140,14 @@ namespace Gazette.Windows.Interactivity
                     }
                     break;
                 case NotifyCollectionChangedAction.Reset:
-                    // Reset may arrive without OldItems, hence the null check.
-                    if (e.OldItems != null)
+                    // Reset arrives without OldItems, so the items held before it are detached.
+                    foreach (T item in attachedItems)
                     {
-                        foreach (T item in e.OldItems)
-                        {
-                            item.Detach();
-                        }
+                        item.Detach();
                     }
                     break;
             }
+            attachedItems = new List<T>(this);
         }
     }
 }

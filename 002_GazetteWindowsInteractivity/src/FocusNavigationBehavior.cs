@@ -33,8 +33,8 @@ namespace Gazette.Windows.Interactivity
                 (e.OriginalSource as System.Windows.UIElement)?.Let(_ =>
                 {
                     // Focus moves from the element that received the key, which may be a child of
-                    // the associated object.
-                    _.MoveFocus(new TraversalRequest(Direction));
+                    // the associated object. A key that moved focus is used up here.
+                    e.Handled = _.MoveFocus(new TraversalRequest(Direction));
                 });
             }
         }
