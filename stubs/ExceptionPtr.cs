@@ -9,6 +9,6 @@ internal unsafe partial class Module1
 
     internal static unsafe void __ExceptionPtrDestroy(void* target)
     {
-        ace((NativeHandle*)target);
+        ReleaseNativeHandle((NativeHandle*)target);
     }
 }

@@ -30,7 +30,7 @@ internal unsafe partial class Module1
         return model;
     }
 
-    internal static unsafe void apy(MainDataModel* model)
+    internal static unsafe void DestroyMainDataModel(MainDataModel* model)
     {
         ReleaseHolderTester(GetModelTesters(model));
         TidyEntryVector(GetModelEntries(model));
@@ -118,7 +118,7 @@ internal unsafe partial class Module1
     {
         TidyNodeVector(GetFileSamples(file));
         ReleaseString(GetFileNameRef(file));
-        ace((NativeHandle*)((byte*)file + 188));
+        ReleaseNativeHandle((NativeHandle*)((byte*)file + 188));
         DestroyNotifyBase((NotifyBase*)file);
         delete(file, 192u);
     }

@@ -17,7 +17,7 @@ internal unsafe partial class Module1
         *(int*)destination = handle != 0 ? AllocHandle(GetHandleTarget(handle)) : 0;
     }
 
-    internal static unsafe void ace(NativeHandle* target)
+    internal static unsafe void ReleaseNativeHandle(NativeHandle* target)
     {
         int handle = *(int*)target;
         if (handle != 0)
@@ -30,7 +30,7 @@ internal unsafe partial class Module1
     internal static unsafe void SetNativeHandle(NativeHandle* target, object value)
     {
         // Frees the handle held before; a null value leaves the handle empty.
-        ace(target);
+        ReleaseNativeHandle(target);
         *(int*)target = value != null ? AllocHandle(value) : 0;
     }
 
@@ -47,22 +47,22 @@ internal unsafe partial class Module1
 
     internal static unsafe void DestroyNotifyBase(NotifyBase* notifier)
     {
-        ace((NativeHandle*)((byte*)notifier + 36));
+        ReleaseNativeHandle((NativeHandle*)((byte*)notifier + 36));
     }
 
     internal static unsafe void DestroyChangeNotifier(ChangeNotifier* notifier)
     {
-        ace((NativeHandle*)((byte*)notifier + 36));
+        ReleaseNativeHandle((NativeHandle*)((byte*)notifier + 36));
     }
 
     internal static unsafe void ResetNativeDataModel(NativeDataModel* model)
     {
-        ace((NativeHandle*)((byte*)model + 36));
+        ReleaseNativeHandle((NativeHandle*)((byte*)model + 36));
     }
 
     internal static unsafe void ResetChangeSource(ChangeSourceBase* source)
     {
-        ace((NativeHandle*)((byte*)source + 36));
+        ReleaseNativeHandle((NativeHandle*)((byte*)source + 36));
     }
 
     // These parts hold nothing beyond their notify base, so tidying them has nothing to release.
@@ -138,12 +138,12 @@ internal unsafe partial class Module1
         pair[1] = 0;
     }
 
-    internal static unsafe void agi(NativeObject* destination, NativeObject* source)
+    internal static unsafe void CopyFilePair(NativeObject* destination, NativeObject* source)
     {
         CopySharedPair((int*)destination, (int*)source);
     }
 
-    internal static unsafe void bky(NativeResultBase* destination, NativeResultBase* source)
+    internal static unsafe void CopyResultPair(NativeResultBase* destination, NativeResultBase* source)
     {
         CopySharedPair((int*)destination, (int*)source);
     }

@@ -143,7 +143,7 @@ internal unsafe partial class Module1
             MainDataModel.File* file = CreateFile(model, personalId, DateTime.Now, null);
             *(MainDataModel.GyroAxis*)((byte*)file + 88) = GetTesterAxis(tester);
             int index = AddModelFile(model, file);
-            agi((NativeObject*)((byte*)tester + 296), (NativeObject*)GetEntryAt(GetModelEntries(model), (uint)index));
+            CopyFilePair((NativeObject*)((byte*)tester + 296), (NativeObject*)GetEntryAt(GetModelEntries(model), (uint)index));
             BeginTrialDelay(tester);
         }
     }

@@ -22,7 +22,7 @@ public unsafe class DataModelTests : IDisposable
     {
         if (_model != null)
         {
-            Module1.apy(_model);
+            Module1.DestroyMainDataModel(_model);
             Module1.delete(_model, 112u);
         }
         Directory.Delete(_folder, true);
@@ -108,7 +108,7 @@ public unsafe class DataModelTests : IDisposable
 
         Assert.Equal("Delay Idle ShowingLandoltRing WaitingForAnswer Delay Idle ShowingLandoltRing WaitingForAnswer Delay Finished", string.Join(" ", states));
         Assert.NotEqual(MainDataModel.LandoltRingDirection.None, first);
-        Module1.apy(model);
+        Module1.DestroyMainDataModel(model);
         Module1.delete(model, 112u);
         _events.Clear();
         model = CreateModel();

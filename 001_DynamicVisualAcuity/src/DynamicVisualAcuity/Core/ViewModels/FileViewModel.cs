@@ -76,7 +76,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 			// Keeps a copy of the pair of its own, as ResultViewModel does.
 			_file = (std.EntryNode*)Module1.@new(8u);
 			*(long*)_file = 0L;
-			Module1.agi((std.NativeObject*)_file, (std.NativeObject*)file);
+			Module1.CopyFilePair((std.NativeObject*)_file, (std.NativeObject*)file);
 			_owner = owner;
 
 			var samples = Module1.GetFileSamples(File);

@@ -395,7 +395,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 
 						if (nativeMainDataModel != null)
 						{
-							Module1.apy(nativeMainDataModel);
+							Module1.DestroyMainDataModel(nativeMainDataModel);
 							// 112 is the allocation size given to the native delete; it must match
 							// the size of MainDataModel.
 							Module1.delete((void*)nativeMainDataModel, 112u);

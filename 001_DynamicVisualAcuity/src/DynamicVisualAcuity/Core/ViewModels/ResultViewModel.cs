@@ -186,7 +186,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 			{
 				*(int*)nativeFile = 0;
 				*((int*)nativeFile + 1) = 0;
-				Module1.agi((std.NativeObject*)nativeFile, (std.NativeObject*)file);
+				Module1.CopyFilePair((std.NativeObject*)nativeFile, (std.NativeObject*)file);
 			}
 
 			// A failed allocation leaves the field null; Dispose checks for that.
@@ -198,7 +198,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 			{
 				*(int*)nativeResult = 0;
 				*((int*)nativeResult + 1) = 0;
-				Module1.bky((std.NativeResultBase*)nativeResult, (std.NativeResultBase*)result);
+				Module1.CopyResultPair((std.NativeResultBase*)nativeResult, (std.NativeResultBase*)result);
 			}
 
 			_result = nativeResult;

@@ -2,7 +2,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 
 /// <summary>
-/// A 4-byte native handle; copy and destroy go through CopyNativeHandle and ace.
+/// A 4-byte native handle; copy and destroy go through CopyNativeHandle and ReleaseNativeHandle.
 /// </summary>
 [NativeCppClass]
 [StructLayout(LayoutKind.Sequential, Size = 4)]
@@ -17,7 +17,7 @@ internal struct NativeHandle
 	[SpecialName]
 	public static unsafe void Destroy(NativeHandle* target)
 	{
-		Module1.ace(target);
+		Module1.ReleaseNativeHandle(target);
 	}
 }
 
@@ -41,7 +41,7 @@ namespace DynamicVisualAcuity.Core.DataModels.Native
         [SpecialName]
         public static unsafe void Destroy(NativeRefHandle* target)
         {
-            Module1.ace((NativeHandle*)target);
+            Module1.ReleaseNativeHandle((NativeHandle*)target);
         }
     }
 }
