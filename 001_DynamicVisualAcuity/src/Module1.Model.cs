@@ -13,8 +13,8 @@ internal unsafe partial class Module1
     {
         byte* data = (byte*)model;
         wmemset((char*)data, '\0', 56u);
-        AssignString(GetModelNameRef(model), dataFolder);
-        CreateDirectory(GetStringChars(GetModelNameRef(model)), null);
+        AssignString(GetModelDataFolderRef(model), dataFolder);
+        CreateDirectory(GetStringChars(GetModelDataFolderRef(model)), null);
         // The tester is owned through the holder at 100, as a shared object of its own.
         MainDataModel.Tester* tester = (MainDataModel.Tester*)@new(320u);
         wmemset((char*)tester, '\0', 160u);
@@ -34,7 +34,7 @@ internal unsafe partial class Module1
     {
         ReleaseHolderTester(GetModelTesters(model));
         TidyEntryVector(GetModelEntries(model));
-        ReleaseString(GetModelNameRef(model));
+        ReleaseString(GetModelDataFolderRef(model));
         ReleaseString(GetModelTitleRef(model));
         ResetNativeDataModel((NativeDataModel*)model);
     }
@@ -73,7 +73,7 @@ internal unsafe partial class Module1
         // Every experiment file in the folder, in name order, replaces what was loaded before.
         TidyEntryVector(GetModelEntries(model));
         RaiseModelCollectionChanged(model, MainDataModel.CollectionChangedAction.Clear, -1, -1);
-        string[] paths = Directory.GetFiles(ReadString(GetModelNameRef(model)), "*.csv");
+        string[] paths = Directory.GetFiles(ReadString(GetModelDataFolderRef(model)), "*.csv");
         Array.Sort(paths, StringComparer.Ordinal);
         foreach (string path in paths)
         {
@@ -116,7 +116,7 @@ internal unsafe partial class Module1
 
     internal static unsafe void DestroyFile(MainDataModel.File* file)
     {
-        TidyNodeVector(GetFileSamples(file));
+        TidyNodeVector(GetFileResults(file));
         ReleaseString(GetFileNameRef(file));
         ReleaseNativeHandle((NativeHandle*)((byte*)file + 188));
         DestroyNotifyBase((NotifyBase*)file);
@@ -171,10 +171,10 @@ internal unsafe partial class Module1
     internal static unsafe void AddFileResult(MainDataModel.File* file, MainDataModel.Result* result)
     {
         int* pair = CreateSharedPair(result, ResultKind);
-        NodeVector* samples = GetFileSamples(file);
-        AddNode(samples, (NativeResult*)pair);
+        NodeVector* results = GetFileResults(file);
+        AddNode(results, (NativeResult*)pair);
         delete(pair, 8u);
-        RaiseFileCollectionChanged(file, MainDataModel.CollectionChangedAction.Add, -1, (int)GetNodeVectorCount(samples) - 1);
+        RaiseFileCollectionChanged(file, MainDataModel.CollectionChangedAction.Add, -1, (int)GetNodeVectorCount(results) - 1);
     }
 
     private static unsafe MainDataModel.Result* ParseResult(string[] values)
@@ -193,12 +193,12 @@ internal unsafe partial class Module1
         // Line 1 is the subject, the reference flag and the date; then one line a result with
         // the values in InitializeResult's order.
         var text = new StringBuilder();
-        text.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2:yyyy-MM-dd HH:mm:ss}", GetFileCounter(file), IsFileFlagSet(file) ? 1 : 0, GetFileDate(file)));
-        NodeVector* samples = GetFileSamples(file);
+        text.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2:yyyy-MM-dd HH:mm:ss}", GetFilePersonalId(file), IsFileReference(file) ? 1 : 0, GetFileDate(file)));
+        NodeVector* results = GetFileResults(file);
         PointerCursor cursor;
         PointerCursor end;
-        GetNodeVectorEnd(samples, &end);
-        for (GetNodeVectorBegin(samples, &cursor); *(int*)&cursor != *(int*)&end; AdvanceCursor(&cursor))
+        GetNodeVectorEnd(results, &end);
+        for (GetNodeVectorBegin(results, &cursor); *(int*)&cursor != *(int*)&end; AdvanceCursor(&cursor))
         {
             MainDataModel.Result* result = GetNodeResult(GetCursorNode(&cursor));
             text.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4},{5},{6},{7},{8},{9},{10},{11},{12},{13},{14},{15}",
@@ -213,7 +213,7 @@ internal unsafe partial class Module1
     internal static unsafe void SaveFile(MainDataModel.File* file)
     {
         // Written beside the old file first, so a failed write leaves the old one in place.
-        string path = Path.Combine(ReadString(GetModelNameRef(GetFileOwner(file))), ReadString(GetFileNameRef(file)));
+        string path = Path.Combine(ReadString(GetModelDataFolderRef(GetFileOwner(file))), ReadString(GetFileNameRef(file)));
         string temporary = Path.ChangeExtension(path, ".tmp");
         System.IO.File.WriteAllText(temporary, FormatFileText(file));
         fixed (char* oldName = path, newName = temporary)

@@ -126,13 +126,13 @@ internal unsafe partial class Module1
     {
         // The delay is drawn between minimum and maximum when it is random. Time runs on the
         // gyro samples, so the delay starts at the last sample.
-        *(int*)((byte*)tester + 312) = IsTesterFlagSet(tester) ? _random.Next(GetTesterTrialCount(tester), GetTesterCorrectCount(tester) + 1) : GetTesterWrongCount(tester);
+        *(int*)((byte*)tester + 312) = IsTesterRandomDelayTime(tester) ? _random.Next(GetTesterRandomDelayTimeMinimum(tester), GetTesterRandomDelayTimeMaximum(tester) + 1) : GetTesterDelayTime(tester);
         SetTesterState(tester, TesterState.Delay, GetTesterLastTime(tester));
     }
 
     private static unsafe double GetTesterModeThreshold(MainDataModel.Tester* tester)
     {
-        return GetTesterTriggerMode(tester) == MainDataModel.TriggerValueMode.AngularVelocity ? GetTesterThreshold(tester) : GetTesterTolerance(tester);
+        return GetTesterTriggerMode(tester) == MainDataModel.TriggerValueMode.AngularVelocity ? GetTesterAngularVelocityThreshold(tester) : GetTesterAngularAccelerationThreshold(tester);
     }
 
     internal static unsafe void StartTest(MainDataModel.Tester* tester, int personalId)
@@ -184,7 +184,7 @@ internal unsafe partial class Module1
                     }
                     break;
                 case TesterState.ShowingLandoltRing:
-                    if (stateTime >= GetTesterSkipCount(tester))
+                    if (stateTime >= GetTesterIntervalTime(tester))
                     {
                         SetTesterState(tester, TesterState.WaitingForAnswer, time);
                     }
@@ -202,7 +202,7 @@ internal unsafe partial class Module1
             {
                 return;
             }
-            MainDataModel.Result* result = InitializeResult((MainDataModel.Result*)@new(80u), GetTesterCurrentDirection(tester), answer, GetTesterDirection(tester), GetTesterTriggerMode(tester), GetTesterModeThreshold(tester), GetTesterTrialDelay(tester), GetTesterSkipCount(tester), GetTesterSpeed(tester), GetTesterAcceleration(tester), GetTesterDistance(tester), GetTesterStartIndex(tester), GetTesterEndIndex(tester), GetTesterStepCount(tester), GetTesterRepeatCount(tester), GetTesterRoundCount(tester), GetTesterSessionCount(tester));
+            MainDataModel.Result* result = InitializeResult((MainDataModel.Result*)@new(80u), GetTesterCurrentDirection(tester), answer, GetTesterDirection(tester), GetTesterTriggerMode(tester), GetTesterModeThreshold(tester), GetTesterTrialDelay(tester), GetTesterIntervalTime(tester), GetTesterLandoltRingSize(tester), GetTesterLandoltRingThickness(tester), GetTesterLandoltRingGapSize(tester), GetTesterLandoltRingColorRed(tester), GetTesterLandoltRingColorGreen(tester), GetTesterLandoltRingColorBlue(tester), GetTesterBackgroundColorRed(tester), GetTesterBackgroundColorGreen(tester), GetTesterBackgroundColorBlue(tester));
             AddFileResult(GetTesterFile(tester), result);
             BeginTrialDelay(tester);
         }
@@ -233,7 +233,7 @@ internal unsafe partial class Module1
     {
         // The camera is closed before the lock is taken, so no gyro callback is left running or
         // waiting when the tester is freed.
-        uint camera = GetTesterId(tester);
+        uint camera = GetTesterCamera(tester);
         if (camera != 0u)
         {
             MVUSBCAM_Close(camera);

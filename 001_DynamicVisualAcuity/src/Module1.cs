@@ -329,7 +329,7 @@ internal unsafe partial class Module1
         DestroyNotifyBase((NotifyBase*)bag);
     }
 
-    internal static unsafe int GetFileCounter(MainDataModel.File* file)
+    internal static unsafe int GetFilePersonalId(MainDataModel.File* file)
     {
         return *(int*)((byte*)file + 44);
     }
@@ -349,7 +349,7 @@ internal unsafe partial class Module1
         return *(MainDataModel.GyroAxis*)((byte*)file + 88);
     }
 
-    internal static unsafe NodeVector* GetFileSamples(MainDataModel.File* file)
+    internal static unsafe NodeVector* GetFileResults(MainDataModel.File* file)
     {
         return (NodeVector*)((byte*)file + 92);
     }
@@ -375,7 +375,7 @@ internal unsafe partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IsFileFlagSet(MainDataModel.File* file)
+    internal static unsafe bool IsFileReference(MainDataModel.File* file)
     {
         return *((byte*)file + 160) != 0;
     }
@@ -418,7 +418,7 @@ internal unsafe partial class Module1
         DestroyChangeNotifier((ChangeNotifier*)state);
     }
 
-    internal static unsafe uint GetTesterId(MainDataModel.Tester* tester)
+    internal static unsafe uint GetTesterCamera(MainDataModel.Tester* tester)
     {
         return (uint)*(int*)((byte*)tester + 44);
     }
@@ -454,83 +454,83 @@ internal unsafe partial class Module1
         return *(MainDataModel.TriggerValueMode*)((byte*)tester + 100);
     }
 
-    internal static unsafe double GetTesterThreshold(MainDataModel.Tester* tester)
+    internal static unsafe double GetTesterAngularVelocityThreshold(MainDataModel.Tester* tester)
     {
         return *(double*)((byte*)tester + 104);
     }
 
-    internal static unsafe double GetTesterTolerance(MainDataModel.Tester* tester)
+    internal static unsafe double GetTesterAngularAccelerationThreshold(MainDataModel.Tester* tester)
     {
         return *(double*)((byte*)tester + 112);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IsTesterFlagSet(MainDataModel.Tester* tester)
+    internal static unsafe bool IsTesterRandomDelayTime(MainDataModel.Tester* tester)
     {
         return *((byte*)tester + 120) != 0;
     }
 
-    internal static unsafe int GetTesterTrialCount(MainDataModel.Tester* tester)
+    internal static unsafe int GetTesterRandomDelayTimeMinimum(MainDataModel.Tester* tester)
     {
         return *(int*)((byte*)tester + 124);
     }
 
-    internal static unsafe int GetTesterCorrectCount(MainDataModel.Tester* tester)
+    internal static unsafe int GetTesterRandomDelayTimeMaximum(MainDataModel.Tester* tester)
     {
         return *(int*)((byte*)tester + 128);
     }
 
-    internal static unsafe int GetTesterWrongCount(MainDataModel.Tester* tester)
+    internal static unsafe int GetTesterDelayTime(MainDataModel.Tester* tester)
     {
         return *(int*)((byte*)tester + 132);
     }
 
-    internal static unsafe int GetTesterSkipCount(MainDataModel.Tester* tester)
+    internal static unsafe int GetTesterIntervalTime(MainDataModel.Tester* tester)
     {
         return *(int*)((byte*)tester + 136);
     }
 
-    internal static unsafe double GetTesterSpeed(MainDataModel.Tester* tester)
+    internal static unsafe double GetTesterLandoltRingSize(MainDataModel.Tester* tester)
     {
         return *(double*)((byte*)tester + 144);
     }
 
-    internal static unsafe double GetTesterAcceleration(MainDataModel.Tester* tester)
+    internal static unsafe double GetTesterLandoltRingThickness(MainDataModel.Tester* tester)
     {
         return *(double*)((byte*)tester + 152);
     }
 
-    internal static unsafe double GetTesterDistance(MainDataModel.Tester* tester)
+    internal static unsafe double GetTesterLandoltRingGapSize(MainDataModel.Tester* tester)
     {
         return *(double*)((byte*)tester + 160);
     }
 
-    internal static unsafe int GetTesterStartIndex(MainDataModel.Tester* tester)
+    internal static unsafe int GetTesterLandoltRingColorRed(MainDataModel.Tester* tester)
     {
         return *(int*)((byte*)tester + 168);
     }
 
-    internal static unsafe int GetTesterEndIndex(MainDataModel.Tester* tester)
+    internal static unsafe int GetTesterLandoltRingColorGreen(MainDataModel.Tester* tester)
     {
         return *(int*)((byte*)tester + 172);
     }
 
-    internal static unsafe int GetTesterStepCount(MainDataModel.Tester* tester)
+    internal static unsafe int GetTesterLandoltRingColorBlue(MainDataModel.Tester* tester)
     {
         return *(int*)((byte*)tester + 176);
     }
 
-    internal static unsafe int GetTesterRepeatCount(MainDataModel.Tester* tester)
+    internal static unsafe int GetTesterBackgroundColorRed(MainDataModel.Tester* tester)
     {
         return *(int*)((byte*)tester + 180);
     }
 
-    internal static unsafe int GetTesterRoundCount(MainDataModel.Tester* tester)
+    internal static unsafe int GetTesterBackgroundColorGreen(MainDataModel.Tester* tester)
     {
         return *(int*)((byte*)tester + 184);
     }
 
-    internal static unsafe int GetTesterSessionCount(MainDataModel.Tester* tester)
+    internal static unsafe int GetTesterBackgroundColorBlue(MainDataModel.Tester* tester)
     {
         return *(int*)((byte*)tester + 188);
     }
@@ -645,7 +645,7 @@ internal unsafe partial class Module1
         return angle;
     }
 
-    internal static unsafe StringRef* GetModelNameRef(MainDataModel* model)
+    internal static unsafe StringRef* GetModelDataFolderRef(MainDataModel* model)
     {
         return (StringRef*)((byte*)model + 40);
     }

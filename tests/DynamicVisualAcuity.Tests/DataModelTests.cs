@@ -43,13 +43,13 @@ public unsafe class DataModelTests : IDisposable
         var entries = Module1.GetModelEntries(model);
         var older = (MainDataModel.File*)*(int*)Module1.GetEntryAt(entries, 0u);
         var newer = (MainDataModel.File*)*(int*)Module1.GetEntryAt(entries, 1u);
-        Assert.Equal(3, Module1.GetFileCounter(older));
-        Assert.False(Module1.IsFileFlagSet(older));
-        Assert.True(Module1.IsNodeVectorEmpty(Module1.GetFileSamples(older)));
-        Assert.Equal(7, Module1.GetFileCounter(newer));
-        Assert.True(Module1.IsFileFlagSet(newer));
+        Assert.Equal(3, Module1.GetFilePersonalId(older));
+        Assert.False(Module1.IsFileReference(older));
+        Assert.True(Module1.IsNodeVectorEmpty(Module1.GetFileResults(older)));
+        Assert.Equal(7, Module1.GetFilePersonalId(newer));
+        Assert.True(Module1.IsFileReference(newer));
         Assert.Equal(new DateTime(2026, 1, 2, 3, 4, 5), Module1.GetFileDate(newer));
-        var result = Module1.GetNodeResult((std.NativeResult*)*(int*)Module1.GetFileSamples(newer));
+        var result = Module1.GetNodeResult((std.NativeResult*)*(int*)Module1.GetFileResults(newer));
         Assert.Equal(MainDataModel.LandoltRingDirection.Up, Module1.GetCorrectAnswer(result));
         Assert.Equal(255, Module1.GetBackgroundColorBlue(result));
     }
@@ -115,10 +115,10 @@ public unsafe class DataModelTests : IDisposable
         Module1.LoadMainDataModel(model);
         Assert.Equal(new[] { "Clear -1 -1", "Add -1 0" }, _events);
         var file = (MainDataModel.File*)*(int*)Module1.GetEntryAt(Module1.GetModelEntries(model), 0u);
-        Assert.Equal(42, Module1.GetFileCounter(file));
-        var samples = Module1.GetFileSamples(file);
-        Assert.Equal(2u, Module1.GetNodeVectorCount(samples));
-        var right = Module1.GetNodeResult((std.NativeResult*)*(int*)samples);
+        Assert.Equal(42, Module1.GetFilePersonalId(file));
+        var results = Module1.GetFileResults(file);
+        Assert.Equal(2u, Module1.GetNodeVectorCount(results));
+        var right = Module1.GetNodeResult((std.NativeResult*)*(int*)results);
         Assert.Equal(first, Module1.GetCorrectAnswer(right));
         Assert.Equal(first, Module1.GetAnswer(right));
         Assert.Equal(MainDataModel.GyroDirection.Positive, Module1.GetGyroDirection(right));
@@ -127,7 +127,7 @@ public unsafe class DataModelTests : IDisposable
         Assert.Equal(100, Module1.GetIntervalTime(right));
         Assert.Equal(400d, Module1.GetLandoltRingSize(right));
         Assert.Equal(255, Module1.GetBackgroundColorRed(right));
-        var wrongResult = Module1.GetNodeResult((std.NativeResult*)(*(int*)samples + 8));
+        var wrongResult = Module1.GetNodeResult((std.NativeResult*)(*(int*)results + 8));
         Assert.Equal(second, Module1.GetCorrectAnswer(wrongResult));
         Assert.Equal(wrong, Module1.GetAnswer(wrongResult));
         Assert.Equal(MainDataModel.GyroDirection.Negative, Module1.GetGyroDirection(wrongResult));

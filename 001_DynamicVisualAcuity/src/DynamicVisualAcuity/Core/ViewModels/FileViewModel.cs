@@ -23,7 +23,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 		/// </summary>
 		public int PersonalId
 		{
-			get { unsafe { return Module1.GetFileCounter(File); } }
+			get { unsafe { return Module1.GetFilePersonalId(File); } }
 			set { unsafe { Module1.SetFilePersonalId(File, value); } }
 		}
 
@@ -32,7 +32,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 		/// </summary>
 		public bool IsReference
 		{
-			get { unsafe { return Module1.IsFileFlagSet(File); } }
+			get { unsafe { return Module1.IsFileReference(File); } }
 			set { unsafe { Module1.SetFileReference(File, value); } }
 		}
 
@@ -79,8 +79,8 @@ namespace DynamicVisualAcuity.Core.ViewModels
 			Module1.CopyFilePair((std.NativeObject*)_file, (std.NativeObject*)file);
 			_owner = owner;
 
-			var samples = Module1.GetFileSamples(File);
-			var count = (int)Module1.GetNodeVectorCount(samples);
+			var results = Module1.GetFileResults(File);
+			var count = (int)Module1.GetNodeVectorCount(results);
 
 			for (var index = 0; index < count; ++index)
 			{
@@ -100,7 +100,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 
 		private unsafe std.NativeResult* GetResultAt(int index)
 		{
-			return (std.NativeResult*)(*(int*)Module1.GetFileSamples(File) + index * 8);
+			return (std.NativeResult*)(*(int*)Module1.GetFileResults(File) + index * 8);
 		}
 
 		/// <summary>

@@ -117,22 +117,22 @@ namespace DynamicVisualAcuity.Core.ViewModels
 				var settings = new Settings();
 				settings.GyroAxis = (int)Module1.GetTesterAxis(Tester.Tester);
 				settings.TriggerValueMode = (int)Module1.GetTesterTriggerMode(Tester.Tester);
-				settings.AngularVelocityThreshold = Module1.GetTesterThreshold(Tester.Tester);
-				settings.AngularAccelerationThreshold = Module1.GetTesterTolerance(Tester.Tester);
-				settings.RandomDelayTime = Module1.IsTesterFlagSet(Tester.Tester);
-				settings.RandomDelayTimeMinimum = Module1.GetTesterTrialCount(Tester.Tester);
-				settings.RandomDelayTimeMaximum = Module1.GetTesterCorrectCount(Tester.Tester);
-				settings.DelayTime = Module1.GetTesterWrongCount(Tester.Tester);
-				settings.IntervalTime = Module1.GetTesterSkipCount(Tester.Tester);
-				settings.LandoltRingSize = Module1.GetTesterSpeed(Tester.Tester);
-				settings.LandoltRingThickness = Module1.GetTesterAcceleration(Tester.Tester);
-				settings.LandoltRingGapSize = Module1.GetTesterDistance(Tester.Tester);
-				settings.LandoltRingColorRed = Module1.GetTesterStartIndex(Tester.Tester);
-				settings.LandoltRingColorGreen = Module1.GetTesterEndIndex(Tester.Tester);
-				settings.LandoltRingColorBlue = Module1.GetTesterStepCount(Tester.Tester);
-				settings.BackgroundColorRed = Module1.GetTesterRepeatCount(Tester.Tester);
-				settings.BackgroundColorGreen = Module1.GetTesterRoundCount(Tester.Tester);
-				settings.BackgroundColorBlue = Module1.GetTesterSessionCount(Tester.Tester);
+				settings.AngularVelocityThreshold = Module1.GetTesterAngularVelocityThreshold(Tester.Tester);
+				settings.AngularAccelerationThreshold = Module1.GetTesterAngularAccelerationThreshold(Tester.Tester);
+				settings.RandomDelayTime = Module1.IsTesterRandomDelayTime(Tester.Tester);
+				settings.RandomDelayTimeMinimum = Module1.GetTesterRandomDelayTimeMinimum(Tester.Tester);
+				settings.RandomDelayTimeMaximum = Module1.GetTesterRandomDelayTimeMaximum(Tester.Tester);
+				settings.DelayTime = Module1.GetTesterDelayTime(Tester.Tester);
+				settings.IntervalTime = Module1.GetTesterIntervalTime(Tester.Tester);
+				settings.LandoltRingSize = Module1.GetTesterLandoltRingSize(Tester.Tester);
+				settings.LandoltRingThickness = Module1.GetTesterLandoltRingThickness(Tester.Tester);
+				settings.LandoltRingGapSize = Module1.GetTesterLandoltRingGapSize(Tester.Tester);
+				settings.LandoltRingColorRed = Module1.GetTesterLandoltRingColorRed(Tester.Tester);
+				settings.LandoltRingColorGreen = Module1.GetTesterLandoltRingColorGreen(Tester.Tester);
+				settings.LandoltRingColorBlue = Module1.GetTesterLandoltRingColorBlue(Tester.Tester);
+				settings.BackgroundColorRed = Module1.GetTesterBackgroundColorRed(Tester.Tester);
+				settings.BackgroundColorGreen = Module1.GetTesterBackgroundColorGreen(Tester.Tester);
+				settings.BackgroundColorBlue = Module1.GetTesterBackgroundColorBlue(Tester.Tester);
 
 				settings.Save();
 			}

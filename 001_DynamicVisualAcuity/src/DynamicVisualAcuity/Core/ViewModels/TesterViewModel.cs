@@ -92,7 +92,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 		/// </summary>
 		public double AngularVelocityThreshold
 		{
-			get { unsafe { return Module1.GetTesterThreshold(Tester); } }
+			get { unsafe { return Module1.GetTesterAngularVelocityThreshold(Tester); } }
 			set
 			{
 				unsafe { Module1.SetTesterAngularVelocityThreshold(Tester, value); }
@@ -105,7 +105,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 		/// </summary>
 		public double AngularAccelerationThreshold
 		{
-			get { unsafe { return Module1.GetTesterTolerance(Tester); } }
+			get { unsafe { return Module1.GetTesterAngularAccelerationThreshold(Tester); } }
 			set
 			{
 				unsafe { Module1.SetTesterAngularAccelerationThreshold(Tester, value); }
@@ -118,7 +118,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 		/// </summary>
 		public bool RandomDelayTime
 		{
-			get { unsafe { return Module1.IsTesterFlagSet(Tester); } }
+			get { unsafe { return Module1.IsTesterRandomDelayTime(Tester); } }
 			set
 			{
 				unsafe { Module1.SetTesterRandomDelayTime(Tester, value); }
@@ -131,7 +131,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 		/// </summary>
 		public int RandomDelayTimeMinimum
 		{
-			get { unsafe { return Module1.GetTesterTrialCount(Tester); } }
+			get { unsafe { return Module1.GetTesterRandomDelayTimeMinimum(Tester); } }
 			set
 			{
 				unsafe { Module1.SetTesterRandomDelayTimeMinimum(Tester, value); }
@@ -144,7 +144,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 		/// </summary>
 		public int RandomDelayTimeMaximum
 		{
-			get { unsafe { return Module1.GetTesterCorrectCount(Tester); } }
+			get { unsafe { return Module1.GetTesterRandomDelayTimeMaximum(Tester); } }
 			set
 			{
 				unsafe { Module1.SetTesterRandomDelayTimeMaximum(Tester, value); }
@@ -157,7 +157,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 		/// </summary>
 		public int DelayTime
 		{
-			get { unsafe { return Module1.GetTesterWrongCount(Tester); } }
+			get { unsafe { return Module1.GetTesterDelayTime(Tester); } }
 			set
 			{
 				unsafe { Module1.SetTesterDelayTime(Tester, value); }
@@ -170,7 +170,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 		/// </summary>
 		public int IntervalTime
 		{
-			get { unsafe { return Module1.GetTesterSkipCount(Tester); } }
+			get { unsafe { return Module1.GetTesterIntervalTime(Tester); } }
 			set
 			{
 				unsafe { Module1.SetTesterIntervalTime(Tester, value); }
@@ -183,7 +183,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 		/// </summary>
 		public double LandoltRingSize
 		{
-			get { unsafe { return Module1.GetTesterSpeed(Tester); } }
+			get { unsafe { return Module1.GetTesterLandoltRingSize(Tester); } }
 			set
 			{
 				unsafe { Module1.SetTesterLandoltRingSize(Tester, value); }
@@ -196,7 +196,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 		/// </summary>
 		public double LandoltRingThickness
 		{
-			get { unsafe { return Module1.GetTesterAcceleration(Tester); } }
+			get { unsafe { return Module1.GetTesterLandoltRingThickness(Tester); } }
 			set
 			{
 				unsafe { Module1.SetTesterLandoltRingThickness(Tester, value); }
@@ -209,7 +209,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 		/// </summary>
 		public double LandoltRingGapSize
 		{
-			get { unsafe { return Module1.GetTesterDistance(Tester); } }
+			get { unsafe { return Module1.GetTesterLandoltRingGapSize(Tester); } }
 			set
 			{
 				unsafe { Module1.SetTesterLandoltRingGapSize(Tester, value); }
@@ -222,7 +222,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 		/// </summary>
 		public int LandoltRingColorRed
 		{
-			get { unsafe { return Module1.GetTesterStartIndex(Tester); } }
+			get { unsafe { return Module1.GetTesterLandoltRingColorRed(Tester); } }
 			set
 			{
 				unsafe { Module1.SetTesterLandoltRingColorRed(Tester, value); }
@@ -236,7 +236,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 		/// </summary>
 		public int LandoltRingColorGreen
 		{
-			get { unsafe { return Module1.GetTesterEndIndex(Tester); } }
+			get { unsafe { return Module1.GetTesterLandoltRingColorGreen(Tester); } }
 			set
 			{
 				unsafe { Module1.SetTesterLandoltRingColorGreen(Tester, value); }
@@ -250,7 +250,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 		/// </summary>
 		public int LandoltRingColorBlue
 		{
-			get { unsafe { return Module1.GetTesterStepCount(Tester); } }
+			get { unsafe { return Module1.GetTesterLandoltRingColorBlue(Tester); } }
 			set
 			{
 				unsafe { Module1.SetTesterLandoltRingColorBlue(Tester, value); }
@@ -264,7 +264,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 		/// </summary>
 		public int BackgroundColorRed
 		{
-			get { unsafe { return Module1.GetTesterRepeatCount(Tester); } }
+			get { unsafe { return Module1.GetTesterBackgroundColorRed(Tester); } }
 			set
 			{
 				unsafe { Module1.SetTesterBackgroundColorRed(Tester, value); }
@@ -278,7 +278,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 		/// </summary>
 		public int BackgroundColorGreen
 		{
-			get { unsafe { return Module1.GetTesterRoundCount(Tester); } }
+			get { unsafe { return Module1.GetTesterBackgroundColorGreen(Tester); } }
 			set
 			{
 				unsafe { Module1.SetTesterBackgroundColorGreen(Tester, value); }
@@ -292,7 +292,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 		/// </summary>
 		public int BackgroundColorBlue
 		{
-			get { unsafe { return Module1.GetTesterSessionCount(Tester); } }
+			get { unsafe { return Module1.GetTesterBackgroundColorBlue(Tester); } }
 			set
 			{
 				unsafe { Module1.SetTesterBackgroundColorBlue(Tester, value); }
