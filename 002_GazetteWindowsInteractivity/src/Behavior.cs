@@ -8,7 +8,7 @@ namespace Gazette.Windows.Interactivity
         /// <summary>
         /// The cast throws if the associated object is not a T. A null value stays null.
         /// </summary>
-        public T AssociatedObject => (T)base.AssociatedObject;
+        public new T AssociatedObject => (T)base.AssociatedObject;
 
         protected Behavior()
         {
