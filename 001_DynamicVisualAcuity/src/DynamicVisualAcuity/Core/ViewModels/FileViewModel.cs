@@ -173,7 +173,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 				_results.Clear();
 
 				Module1.ReleasePair((int*)_file);
-				Module1.delete((void*)_file, 8u);
+				Module1.delete(_file, 8u);
 
 				_file = null;
 				_owner = null;

@@ -43,7 +43,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 		{
 			var request = new WindowManagementServiceRequest();
 			request.Action = WindowManagementAction.Close;
-			var response = (WindowManagementServiceResponse)RaiseServiceRequested(request);
+			RaiseServiceRequested(request);
 		}
 
 		/// <summary>

@@ -102,9 +102,9 @@ namespace DynamicVisualAcuity.Core.ViewModels
 
 				case NotifyCollectionChangedAction.Replace:
 				{
-					var count1 = e.OldItems.Count;
+					var oldCount = e.OldItems.Count;
 
-					for (var i = 0; i < count1; ++i)
+					for (var i = 0; i < oldCount; ++i)
 					{
 						var file = e.OldItems[i] as FileViewModel;
 
@@ -114,9 +114,9 @@ namespace DynamicVisualAcuity.Core.ViewModels
 						}
 					}
 
-					var count2 = e.NewItems.Count;
+					var newCount = e.NewItems.Count;
 
-					for (var i = 0; i < count2; ++i)
+					for (var i = 0; i < newCount; ++i)
 					{
 						var file = e.NewItems[i] as FileViewModel;
 
@@ -161,7 +161,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 				// first file.
 				if (person.Id == file.PersonalId)
 				{
-					target = People[index];
+					target = person;
 					break;
 				}
 			}
@@ -201,7 +201,7 @@ namespace DynamicVisualAcuity.Core.ViewModels
 
 				if (person.Id == file.PersonalId)
 				{
-					target = People[index];
+					target = person;
 					break;
 				}
 			}

@@ -391,15 +391,10 @@ namespace DynamicVisualAcuity.Core.ViewModels
 					// does nothing.
 					if (MainDataModel != null)
 					{
-						var nativeMainDataModel = MainDataModel;
-
-						if (nativeMainDataModel != null)
-						{
-							Module1.DestroyMainDataModel(nativeMainDataModel);
-							// 112 is the allocation size given to the native delete; it must match
-							// the size of MainDataModel.
-							Module1.delete((void*)nativeMainDataModel, 112u);
-						}
+						Module1.DestroyMainDataModel(MainDataModel);
+						// 112 is the allocation size given to the native delete; it must match
+						// the size of MainDataModel.
+						Module1.delete(MainDataModel, 112u);
 
 						_mainDataModel = null;
 					}

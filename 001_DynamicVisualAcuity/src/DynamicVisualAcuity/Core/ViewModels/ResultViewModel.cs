@@ -230,25 +230,23 @@ namespace DynamicVisualAcuity.Core.ViewModels
 				{
 					if (_file != null)
 					{
-						var nativeFile = _file;
 						// The second int of the holder is the control block; zero means no shared
 						// reference needs releasing.
-						var controlBlock = (uint)*((int*)nativeFile + 1);
+						var controlBlock = (uint)*((int*)_file + 1);
 						if (controlBlock != 0u)
 							Module1.ReleaseSharedCount(controlBlock);
 						// The size must equal the 8 bytes given to @new in the constructor.
-						Module1.delete((void*)nativeFile, 8u);
+						Module1.delete(_file, 8u);
 
 						_file = null;
 					}
 
 					if (_result != null)
 					{
-						var nativeResult = _result;
-						var controlBlock = (uint)*((int*)nativeResult + 1);
+						var controlBlock = (uint)*((int*)_result + 1);
 						if (controlBlock != 0u)
 							Module1.ReleaseSharedCount(controlBlock);
-						Module1.delete((void*)nativeResult, 8u);
+						Module1.delete(_result, 8u);
 
 						_result = null;
 					}
