@@ -79,9 +79,9 @@ internal unsafe partial class Module1
     internal static unsafe ushort ReadMetaOrZero(ushort* meta)
     {
         ushort value = *meta;
-        // 65535 is the wide end-of-file marker, which EndOfFileChar also returns. It reads back as
-        // 0, so callers cannot tell an end-of-file value from a real zero.
-        return value != 65535 ? value : (ushort)0;
+        // The wide end-of-file marker reads back as 0, so callers cannot tell an end-of-file
+        // value from a real zero.
+        return value != EndOfFileChar() ? value : (ushort)0;
     }
 
     internal static ushort EndOfFileChar()
@@ -126,9 +126,9 @@ internal unsafe partial class Module1
     internal static unsafe int ReadIntOrZero(int* meta)
     {
         int value = *meta;
-        // -1 matches EndOfFileInt. It is turned into 0, so a stored -1 and a stored 0 read back
-        // the same.
-        return value == -1 ? 0 : value;
+        // The end-of-file value is turned into 0, so a stored -1 and a stored 0 read back the
+        // same.
+        return value == EndOfFileInt() ? 0 : value;
     }
 
     internal static int EndOfFileInt()
@@ -169,7 +169,7 @@ internal unsafe partial class Module1
         int read = fgetc(file);
         // fgetc returns -1 at end of file or on error. The output byte is left untouched in that
         // case.
-        if (read == -1)
+        if (read == EndOfFileInt())
         {
             return false;
         }
@@ -181,7 +181,7 @@ internal unsafe partial class Module1
     internal static unsafe bool WriteFileByte(sbyte value, _iobuf* file)
     {
         // fputc returns -1 when the write fails, so any other return counts as success.
-        return fputc(value, file) != -1;
+        return fputc(value, file) != EndOfFileInt();
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -189,7 +189,7 @@ internal unsafe partial class Module1
     {
         // The byte is widened through byte so negative sbytes are pushed back as 128 to 255 and
         // are not mistaken for -1.
-        return ungetc((byte)*value, file) != -1;
+        return ungetc((byte)*value, file) != EndOfFileInt();
     }
 
     internal static unsafe MainDataModel.Result* ResetResult(MainDataModel.Result* result)
